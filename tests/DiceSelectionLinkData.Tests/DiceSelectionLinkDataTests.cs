@@ -8,19 +8,22 @@ namespace ZenraTec
 {
     public class DiceSelectionLinkDataTests : IDisposable
     {
-        // A fresh data folder, its path ending with a separator, as the server hands it
-        private readonly String folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "data") + Path.DirectorySeparatorChar;
+        // A fresh data folder inside a fresh root, its path ending with a separator, as the server hands it
+        private readonly String root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        private readonly String folder;
 
         private ILinkData linkData = new DiceSelectionLinkData();
 
         public DiceSelectionLinkDataTests()
         {
+            folder = Path.Combine(root, "data") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
         }
 
         public void Dispose()
         {
-            Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(folder)), true);
+            Directory.Delete(root, true);
         }
 
         // Parse the message as the server does and hand it on
