@@ -13,7 +13,7 @@ namespace ZenraTec
 
         private readonly String folder;
 
-        private ILinkData linkData = new DiceSelectionLinkData();
+        private readonly ILinkData linkData = new DiceSelectionLinkData();
 
         public DiceSelectionLinkDataTests()
         {
