@@ -35,11 +35,12 @@ namespace ZenraTec
         [Fact]
         public void PlainStatsAreWrittenAsFiles()
         {
-            Send("{\"Name\":\"Bob\",\"AC\":16,\"HP\":{\"Current\":20,\"Max\":24},\"Race\":\"\"}");
+            Send("{\"Name\":\"Bob\",\"Speed\":null,\"AC\":16,\"HP\":{\"Current\":20,\"Max\":24},\"Race\":\"\"}");
 
             Assert.Equal("16", File.ReadAllText(folder + "Bob.AC"));
             Assert.Equal("20", File.ReadAllText(folder + "Bob.HP.Current"));
             Assert.False(File.Exists(folder + "Bob.Race"));
+            Assert.False(File.Exists(folder + "Bob.Speed"));
         }
 
         [Fact]
@@ -49,10 +50,11 @@ namespace ZenraTec
                 "\"Abilities\":{\"STR\":\"+3\",\"DEX\":\"+2\"}," +
                 "\"Saves\":{\"STR\":\"+5\",\"DEX\":\"+2\"}," +
                 "\"Skills\":{\"Athletics\":\"+5\",\"Stealth\":\"+2\"}," +
-                "\"Attacks\":{\"Longsword\":\"+5\",\"Longsword.damage.type\":\"Slashing\",\"Longsword.damage.amount\":\"1d8+3\"}}");
+                "\"Attacks\":{\"Longsword\":\"+5\",\"Longsword.damage.type\":\"Slashing\",\"Longsword.damage.amount\":\"1d8+3\"," +
+                "\"Dagger\":{\"damage\":{\"amount\":\"1d4\",\"type\":\"Piercing\"}}}}");
 
             Assert.Equal("Initiative [1D20+2]\r\n" +
-                "Longsword [1D20+5/Slashing:1d8+3]\r\n" +
+                "Longsword [1D20+5/Slashing:1d8+3]\r\nDagger [1D20/Piercing:1d4]\r\n" +
                 "STR Save [1D20+5]\r\nDEX Save [1D20+2]\r\n" +
                 "Athletics [1D20+5]\r\nStealth [1D20+2]\r\n" +
                 "STR [1D20+3]\r\nDEX [1D20+2]\r\n" +

@@ -37,7 +37,7 @@ namespace ZenraTec
         public void ProcessElement(String name, KeyValuePair<String, dynamic> element, string root="")
         {
             // Item is a Json Object with an array of data
-            if (element.Value.GetType().ToString().EndsWith("JObject"))
+            if (element.Value?.GetType().ToString().EndsWith("JObject") == true)
             {
                 foreach (KeyValuePair<String, Object> innerElement in 
                     Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<String, Object>>(element.Value.ToString()))
@@ -45,7 +45,7 @@ namespace ZenraTec
                     ProcessElement(name, innerElement, root == "" ? element.Key : root + "." + element.Key);
                 }
             }
-            else if (element.Value.ToString() != "")
+            else if ((element.Value?.ToString() ?? "") != "")
             {                
                 String key = name + "." + (root == "" ? element.Key : root + "." + element.Key);
 
@@ -116,7 +116,7 @@ namespace ZenraTec
                                 String we = elem.Key.Replace(".damage.amount","");
                                 System.IO.File.AppendAllText(dsm,
                                     we.Substring(we.LastIndexOf(".")+1) + 
-                                    " [1D20"+stats[we].ToString()+"/"+stats[we+".damage.type"]?.ToString() + ":" + stats[we+".damage.amount"]?.ToString() + "]\r\n");
+                                    " [1D20"+(stats.ContainsKey(we) ? stats[we].ToString() : "")+"/"+(stats.ContainsKey(we+".damage.type") ? stats[we+".damage.type"].ToString() : "") + ":" + stats[we+".damage.amount"]?.ToString() + "]\r\n");
                             }
                         }
 
