@@ -9,11 +9,11 @@ namespace ZenraTec
     {
         private Dictionary<String, Object> stats = new Dictionary<string, object>();
 
-        private String data = "";
+        private String dataFolder = "";
 
         public void ProcessData(Dictionary<String, dynamic> data, String rootDataFolder)
         {
-            this.data = rootDataFolder;
+            dataFolder = rootDataFolder;
 
             foreach(KeyValuePair<String,Object> element in data)
             {
@@ -23,9 +23,9 @@ namespace ZenraTec
 
         private String DataPath(String fileName)
         {
-            String baseDir = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(data + "_"));
+            String baseDir = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(dataFolder + "_"));
             String prefix = baseDir.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? baseDir : baseDir + System.IO.Path.DirectorySeparatorChar;
-            String path = System.IO.Path.GetFullPath(data + fileName);
+            String path = System.IO.Path.GetFullPath(dataFolder + fileName);
             if (!path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
             {
                 Console.WriteLine(fileName + " : Outside data folder");
