@@ -113,10 +113,10 @@ namespace ZenraTec
                         {
                             if (elem.Key.StartsWith(name + ".Attacks.") && elem.Key.Contains("damage.amount"))
                             {
-                                String we = elem.Key.Replace(".damage.amount","");
+                                String attack = elem.Key.Replace(".damage.amount","");
                                 System.IO.File.AppendAllText(dsm,
-                                    we.Substring(we.LastIndexOf(".")+1) + 
-                                    " [1D20"+(stats.ContainsKey(we) ? stats[we].ToString() : "")+"/"+(stats.ContainsKey(we+".damage.type") ? stats[we+".damage.type"].ToString() : "") + ":" + stats[we+".damage.amount"]?.ToString() + "]\r\n");
+                                    attack.Substring(attack.LastIndexOf(".")+1) + 
+                                    " [1D20"+(stats.ContainsKey(attack) ? stats[attack].ToString() : "")+"/"+(stats.ContainsKey(attack+".damage.type") ? stats[attack+".damage.type"].ToString() : "") + ":" + stats[attack+".damage.amount"]?.ToString() + "]\r\n");
                             }
                         }
 
