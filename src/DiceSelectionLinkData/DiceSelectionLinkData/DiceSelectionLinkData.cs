@@ -40,7 +40,7 @@ namespace ZenraTec
             if (element.Value?.GetType().ToString().EndsWith("JObject") == true)
             {
                 foreach (KeyValuePair<String, Object> innerElement in 
-                    Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<String, Object>>(element.Value.ToString()))
+                    JsonConvert.DeserializeObject<Dictionary<String, Object>>(element.Value.ToString()))
                 {
                     ProcessElement(name, innerElement, root == "" ? element.Key : root + "." + element.Key);
                 }
